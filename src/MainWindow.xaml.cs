@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -172,6 +173,8 @@ namespace WpfApplication4
 
         private void HelpMenuVersion(object sender, RoutedEventArgs e)
         {
+            AssemblyName assemblyName = Assembly.GetExecutingAssembly().GetName();
+            MessageBox.Show(this, string.Format("{0} {1}", assemblyName.Name, assemblyName.Version), "Version");
         }
 
         private void MouseEventZoomWheel(object sender, MouseWheelEventArgs e)
