@@ -47,6 +47,8 @@ namespace WpfApplication4
                 using (MemoryStream stream = new MemoryStream())
                 {
                     System.Drawing.SystemIcons.Application.Save(stream);
+                    // Save leaves the position at the end; the decoder reads from the current position.
+                    stream.Position = 0;
                     appIcon = BitmapFrame.Create(stream);
                 }
             }
@@ -179,16 +181,16 @@ namespace WpfApplication4
 
         private void MouseEventZoomWheel(object sender, MouseWheelEventArgs e)
         {
-            // One wheel notch of 120 gives step 1/3 and scale 1/3; a notch of -120 gives scale 3.
+            // One wheel notch of 120 gives step 1/3 and scale 4/3; a notch of -120 gives scale 3/4.
             double step = e.Delta / 360.0;
             double scale;
             if (step > 0)
             {
-                scale = step;
+                scale = 1.0 + step;
             }
             else if (step < 0)
             {
-                scale = 1.0 / Math.Abs(step);
+                scale = 1.0 / (1.0 + Math.Abs(step));
             }
             else
             {
